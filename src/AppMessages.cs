@@ -142,5 +142,11 @@ namespace BelleNo
         public const string DisplayNameBouyomi = "棒読みちゃん";
         public const string DisplayNameVoicevox = "VOICEVOX";
         public const string DisplayNameUnknown = "Unknown";
+        /// <summary>
+        /// {0} is the whole days left and {1} the rest of the trial as a TimeSpan.
+        /// </summary>
+        public const string LicenseTrialRemaining = "試用期間中：残り {0}日 {1:hh\\:mm\\:ss}";
+        public const string LicenseTrialEnded = "試用期間が終了しました。ライセンス認証を行ってください。";
+        public const string LicenseExpired = "ライセンスの有効期限が切れました。";
     }
 }
