@@ -127,6 +127,9 @@ namespace BelleNo
         public const string DialogNotExeFile = "実行ファイル(.exe)を選択してください。";
         public const string DialogResourceNotFound = "リソースが見つかりません: {0}";
         public const string DialogVoicevoxPathInvalid = "VOICEVOXのパスが正しくありません。";
+        public const string DialogLicenseKeyEmpty = "ライセンスキーを入力してください。";
+        public const string DialogLicenseRefused = "ライセンスキーが認証されませんでした。";
+        public const string DialogLicenseNoAnswer = "ライセンスサーバーに接続できませんでした: {0}";
         /// <summary>
         /// {0} is the version and {1} the date; HistoryUnknownVersion and HistoryUnknownDate fill
         /// them when either is missing.

@@ -33,7 +33,7 @@ namespace BelleNo
         private AppSettings _settings_backup;
         private CancellationTokenSource? _bouyomiLoadCts;
 
-        private readonly BouyomiChanClient _bouyomiClient = new BouyomiChanClient();
+        private readonly BouyomiChanClient _bouyomiClient;
 
         /// <summary>
         /// 棒読みちゃんの声色リストを格納するバインディング用コレクション
@@ -57,6 +57,7 @@ namespace BelleNo
             InitializeComponent();
 
             _settings = settings;
+            _bouyomiClient = bouyomiClient;
 
             // ディープコピーして現在の設定を保存
             _settings_backup = settings.Clone();

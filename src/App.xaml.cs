@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace BelleNo
+{
+    public partial class App : Application
+    {
+    }
+}
