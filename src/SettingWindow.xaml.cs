@@ -125,6 +125,43 @@ namespace BelleNo
         /// </summary>
         private void ApplySettingsToUI()
         {
+            // The handlers stay muted while the controls are set, so no half-set value is written back.
+            bool wasInitialized = _isInitialized;
+            _isInitialized = false;
+            try
+            {
+                ComboMaxCount.ItemsSource = AppSettings.MaxCountOptions;
+                SetComboValue(ComboMaxCount, _settings.MaxChatCount);
+                ComboFont.ItemsSource = AppSettings.FontOptions;
+                SetComboValue(ComboFont, _settings.ChatFont);
+                ComboFontSize.ItemsSource = AppSettings.FontSizeOptions;
+                SetComboValue(ComboFontSize, _settings.ChatFontSize);
+                ComboLineHeight.ItemsSource = AppSettings.LineHeightOptions;
+                SetComboValue(ComboLineHeight, _settings.LineHeight);
+                ComboOpacity.ItemsSource = AppSettings.OpacityOptions;
+                SetComboValue(ComboOpacity, _settings.ChatOpacity);
+                ComboIconSize.ItemsSource = AppSettings.YouTubeIconSizeOptions;
+                SetComboValue(ComboIconSize, _settings.YouTubeIconSize);
+                ComboBouyomiMaxLength.ItemsSource = AppConstants.BouyomiMaxLengthOptions;
+                SetComboValue(ComboBouyomiMaxLength, _settings.BouyomiMaxLength);
+
+                CheckShowTimestamp.IsChecked = _settings.ShowTimestamp;
+                CheckShowHeaderDate.IsChecked = _settings.ShowHeaderDate;
+                CheckShowHeaderClock.IsChecked = _settings.ShowHeaderClock;
+                CheckBouyomiEnable.IsChecked = _settings.BouyomiEnable;
+                CheckVoicevoxEnable.IsChecked = _settings.VoicevoxEnable;
+                TextBouyomiPath.Text = _settings.BouyomiPath;
+                TextVoicevoxPath.Text = _settings.VoicevoxPath;
+                SliderBouyomiVol.Value = _settings.BouyomiVolume;
+                SliderBouyomiSpeed.Value = _settings.BouyomiSpeed;
+                SliderBouyomiPitch.Value = _settings.BouyomiPitch;
+                TextBouyomiFormat.Text = _settings.BouyomiFormat;
+                UpdateColorButtonBorder(_settings.ChatBgColor);
+            }
+            finally
+            {
+                _isInitialized = wasInitialized;
+            }
         }
 
         /// <summary>
@@ -185,6 +222,10 @@ namespace BelleNo
         /// </summary>
         private void UpdateSettingsFromUI()
         {
+            _settings.BouyomiVolume = (int)Math.Round(SliderBouyomiVol.Value);
+            _settings.BouyomiSpeed = (int)Math.Round(SliderBouyomiSpeed.Value);
+            _settings.BouyomiPitch = (int)Math.Round(SliderBouyomiPitch.Value);
+            _settings.BouyomiFormat = TextBouyomiFormat.Text;
         }
 
         /// <summary>
@@ -570,6 +611,7 @@ namespace BelleNo
         {
             if (!_isInitialized) return;
             if (_isUpdatingUI) return;
+            UpdateSettingsFromUI();
             NotifySettingsChanged();
         }
 
@@ -600,6 +642,7 @@ namespace BelleNo
         {
             if (!_isInitialized) return;
             if (_isUpdatingUI) return;
+            UpdateSettingsFromUI();
             NotifySettingsChanged();
         }
 
@@ -688,7 +731,7 @@ namespace BelleNo
             }
             catch (Exception ex)
             {
-                MessageBox.Show("マニュアルの起動に失敗しました: {0}" + "\n" + ex.Message, "エラー");
+                MessageBox.Show(string.Format(AppMessages.ErrorManualLaunch, ex.Message), AppMessages.DialogErrorTitle);
             }
         }
 
@@ -782,8 +825,7 @@ namespace BelleNo
         {
             if (!_isInitialized) return;
             if (_isUpdatingUI) return;
-            // Only this reset writes a default itself. It resets the colour the same way as
-            // ChatBgColor_Click and refreshes the button border.
+            // Writes the default colour and refreshes the button border.
             _settings.ChatBgColor = "#80000000";
 
             UpdateColorButtonBorder(_settings.ChatBgColor);
@@ -861,6 +903,8 @@ namespace BelleNo
         {
             if (!_isInitialized) return;
             if (_isUpdatingUI) return;
+            _settings.BouyomiVolume = new AppSettings().BouyomiVolume;
+            SliderBouyomiVol.Value = _settings.BouyomiVolume;
             NotifySettingsChanged();
         }
 
@@ -868,6 +912,8 @@ namespace BelleNo
         {
             if (!_isInitialized) return;
             if (_isUpdatingUI) return;
+            _settings.BouyomiSpeed = new AppSettings().BouyomiSpeed;
+            SliderBouyomiSpeed.Value = _settings.BouyomiSpeed;
             NotifySettingsChanged();
         }
 
@@ -875,6 +921,8 @@ namespace BelleNo
         {
             if (!_isInitialized) return;
             if (_isUpdatingUI) return;
+            _settings.BouyomiPitch = new AppSettings().BouyomiPitch;
+            SliderBouyomiPitch.Value = _settings.BouyomiPitch;
             NotifySettingsChanged();
         }
 
@@ -885,6 +933,8 @@ namespace BelleNo
         {
             if (!_isInitialized) return;
             if (_isUpdatingUI) return;
+            _settings.BouyomiVoiceName = new AppSettings().BouyomiVoiceName;
+            SelectCurrentVoice();
             NotifySettingsChanged();
         }
 
@@ -906,6 +956,7 @@ namespace BelleNo
                 // Guarded handlers stay muted while ResetToDefault changes many bound values at
                 // once. The engine updates and the single notification follow afterwards.
                 _settings.ResetToDefault();
+                ApplySettingsToUI();
 
                 // 色ボタンの表示も更新
                 UpdateColorButtonBorder(_settings.ChatBgColor);
@@ -915,6 +966,7 @@ namespace BelleNo
                 // The VOICEVOX update runs synchronously first; this Bouyomi update may wait
                 // several seconds before the window is marked initialised again.
                 await UpdateBouyomiProcess();
+                SelectCurrentVoice();
 
                 NotifySettingsChanged(); // 最後に保存と再描画
             }
@@ -1140,6 +1192,10 @@ namespace BelleNo
 
         private void ResetYouTubeGeneralUserColor_Click(object sender, RoutedEventArgs e)
         {
+            if (!_isInitialized) return;
+            if (_isUpdatingUI) return;
+            _settings.YouTubeGeneralUserBrushColor = new AppSettings().YouTubeGeneralUserBrushColor;
+            NotifySettingsChanged();
         }
 
         private void OpenColorPicker(Brush? currentBrush, Action<Brush> updateAction)
@@ -1183,6 +1239,10 @@ namespace BelleNo
 
         private void ResetYouTubeMessageColor_Click(object sender, RoutedEventArgs e)
         {
+            if (!_isInitialized) return;
+            if (_isUpdatingUI) return;
+            _settings.YouTubeMessageBrushColor = new AppSettings().YouTubeMessageBrushColor;
+            NotifySettingsChanged();
         }
 
         private void LicenseAuth_Click(object sender, RoutedEventArgs e)
