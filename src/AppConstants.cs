@@ -20,7 +20,7 @@ namespace BelleNo
         public const string YouTubeEngineFileName = "YouTubeEngine.exe";
 
         /// <summary>ニックネームとライセンス情報を保存するデータベースのファイル名（exe と同じフォルダ）。</summary>
-        public const string DatabaseFileName = "BelleNo.db";
+        public const string DatabaseFileName = "userdata.db";
 
         /// <summary>設定ファイル名（exe と同じフォルダ）。</summary>
         public const string SettingsFileName = "settings.json";
