@@ -18,9 +18,9 @@ namespace BelleNo
         public const string ErrorSettingsSave = "設定の保存に失敗しました: {0}";
         public const string ErrorInitError = "初期化中にエラーが発生しました: {0}";
         /// <summary>
-        /// Both placeholders are {0}, so one argument fills both places.
+        /// {0} is the engine name and {1} the error detail.
         /// </summary>
-        public const string ErrorEngineLaunch = "{0} 接続エンジンの起動に失敗しました: {0}";
+        public const string ErrorEngineLaunch = "{0} 接続エンジンの起動に失敗しました: {1}";
         public const string ErrorDatabase = "データベース処理エラー: {0}";
         public const string ErrorManualLaunch = "マニュアルの起動に失敗しました: {0}";
         public const string ErrorStopEngineError = "StopEngine error: {0}";
@@ -64,11 +64,7 @@ namespace BelleNo
         public const string LogBouyomiListRetrying = "棒読みちゃんリスト取得待ちリトライ中...: {0}";
         public const string LogProcessStoppedWithChildren = "{0} とその関連プロセスを停止しました。";
         public const string LogSettingsSaved = "設定を保存しました。";
-        /// <summary>
-        /// Written as [0], not {0}, so string.Format leaves it as plain text and drops the
-        /// argument.
-        /// </summary>
-        public const string LogBouyomiVoiceListError = "棒読みちゃん声リスト取得エラー：[0]";
+        public const string LogBouyomiVoiceListError = "棒読みちゃん声リスト取得エラー：{0}";
         public const string LogBouyomiVoiceListCancelled = "棒読みちゃんの声質リスト取得がキャンセルされました。";
         /// <summary>
         /// {0} is the attempt count and {1} the error detail.

@@ -208,9 +208,9 @@ namespace BelleNo
             var current = RowData;
             foreach (var name in propertyNames)
             {
-                // TryGetProperty throws if an intermediate value is not an object, e.g. author
-                // given as a string.
-                if (current.TryGetProperty(name, out var next))
+                // Only objects are searched; an intermediate value such as author given as null
+                // or a string ends the path, since TryGetProperty would throw on it.
+                if (current.ValueKind == JsonValueKind.Object && current.TryGetProperty(name, out var next))
                 {
                     current = next;
                 }
@@ -229,9 +229,9 @@ namespace BelleNo
         private string GetStringFromRowData(params string[] propertyNames)
         {
             var target = GetTargetElement(propertyNames);
-            if (target == null) return string.Empty;
+            if (target == null || target.Value.ValueKind == JsonValueKind.Null) return string.Empty;
 
-            // 文字列ならそのまま、それ以外ならJSON形式で返す
+            // 文字列ならそのまま、null は空文字、それ以外ならJSON形式で返す
             return target.Value.ValueKind == JsonValueKind.String
                 ? target.Value.GetString() ?? string.Empty
                 : target.Value.GetRawText();

@@ -1018,9 +1018,9 @@ namespace BelleNo
             // 声色リストがデフォルトの1行だけの場合はリストを取得し格納
             if (BouyomiVoiceList.Count <= 1)
             {
-                // This source replaces _bouyomiLoadCts, so the next UpdateBouyomiProcess can
-                // cancel this load.
-                _bouyomiLoadCts = new CancellationTokenSource();
+                // The pending source is kept, or a new one made, so the next UpdateBouyomiProcess
+                // cancels this load together with any restart still waiting on it.
+                _bouyomiLoadCts ??= new CancellationTokenSource();
                 await RefreshBouyomiVoiceListAsync(_bouyomiLoadCts.Token);
             }
         }
@@ -1074,17 +1074,24 @@ namespace BelleNo
                         ComboBouyomiVoiceName.Text = _settings.BouyomiVoiceName;
                     }
                 });
-                mw.AddSystemLog("声質リストの準備が完了しました。", AppConstants.LogType.Success);
+                // The client returns an empty list when every attempt failed.
+                if (voices.Count > 0) mw.AddSystemLog("声質リストの準備が完了しました。", AppConstants.LogType.Success);
+                else mw.AddSystemLog(AppMessages.ErrorBouyomiFetchVoiceList, AppConstants.LogType.Error);
             }
             catch (OperationCanceledException)
             {
                 mw.AddSystemLog("棒読みちゃんの声質リスト取得がキャンセルされました。", AppConstants.LogType.Success);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // After any other failure the combo is re-enabled, so the user can open it and try
-                // again.
-                Dispatcher.Invoke(() => ComboBouyomiVoiceName.IsEnabled = true);
+                // After any other failure the error is logged, the saved voice replaces the
+                // loading text and the combo is re-enabled, so the user can open it and try again.
+                mw.AddSystemLog(string.Format(AppMessages.LogBouyomiVoiceListError, ex.Message), AppConstants.LogType.Error);
+                Dispatcher.Invoke(() =>
+                {
+                    ComboBouyomiVoiceName.Text = _settings.BouyomiVoiceName;
+                    ComboBouyomiVoiceName.IsEnabled = true;
+                });
             }
         }
 

@@ -60,10 +60,21 @@ namespace BelleNo
                 process.OutputDataReceived += (s, ev) => { if (!string.IsNullOrEmpty(ev.Data)) OnDataReceived?.Invoke(ev.Data); };
                 process.ErrorDataReceived += (s, ev) => { if (!string.IsNullOrEmpty(ev.Data)) OnErrorReceived?.Invoke(ev.Data); };
 
-                // This log is raised before Process.Start, so it appears even if starting then
-                // throws.
+                try
+                {
+                    process.Start();
+                }
+                catch (Exception ex)
+                {
+                    // A failed start is reported, and the process is released and cleared like
+                    // an ended run.
+                    if (_engineProcess == process) _engineProcess = null;
+                    process.Dispose();
+                    OnLogRequest?.Invoke(string.Format(AppMessages.ErrorEngineLaunch, "YouTube", ex.Message), AppConstants.LogType.Error);
+                    OnInternalError?.Invoke(ex.Message);
+                    return;
+                }
                 OnLogRequest?.Invoke(string.Format(AppMessages.LogEngineStarted, "YouTube"), AppConstants.LogType.Success);
-                process.Start();
                 process.BeginOutputReadLine();
                 process.BeginErrorReadLine();
 
@@ -108,13 +119,18 @@ namespace BelleNo
         {
             _cts?.Cancel();
             // Kills directly as well as cancelling, so shutdown does not wait for the polling
-            // loop.
-            if (_engineProcess != null && !_engineProcess.HasExited)
+            // loop. The run's task may clear or dispose the process meanwhile, or may not have
+            // started it yet, so it is read once and checked inside the try.
+            var process = _engineProcess;
+            if (process != null)
             {
                 try
                 {
-                    _engineProcess.Kill(true);
-                    OnLogRequest?.Invoke(string.Format(AppMessages.LogEngineStopped, "YouTube"), AppConstants.LogType.Success);
+                    if (!process.HasExited)
+                    {
+                        process.Kill(true);
+                        OnLogRequest?.Invoke(string.Format(AppMessages.LogEngineStopped, "YouTube"), AppConstants.LogType.Success);
+                    }
                 }
                 catch (Exception) { }
             }

@@ -65,6 +65,20 @@ public class ChatItemTests
     }
 
     [Fact]
+    public void NullFieldsGiveEmptyValues()
+    {
+        var item = JsonSerializer.Deserialize<ChatItem>("""
+            {"type":"chat","rowData":{"author":null,"message":"やあ","amountString":null,"bgColor":null}}
+            """)!;
+
+        Assert.Equal("", item.RowAmountString);
+        Assert.False(item.IsSuperChat);
+        Assert.Equal("", item.RowBgColor);
+        Assert.Equal("", item.RowAuthorName);
+        Assert.False(item.RowAuthorIsChatOwner);
+    }
+
+    [Fact]
     public void StatsLineGivesCounts()
     {
         var item = JsonSerializer.Deserialize<ChatItem>("""{"type":"stats","viewer_count":"120/135","like_count":"42"}""")!;

@@ -58,6 +58,22 @@ public class YouTubeEngineManagerTests
     }
 
     [Fact]
+    public async Task UnstartableEngineReportsLaunchErrorNotStarted()
+    {
+        var manager = new YouTubeEngineManager();
+        var error = new TaskCompletionSource<string>();
+        var logs = new ConcurrentQueue<(string Message, AppConstants.LogType Type)>();
+        manager.OnInternalError += e => error.TrySetResult(e);
+        manager.OnLogRequest += (m, t) => logs.Enqueue((m, t));
+
+        manager.Start(Path.Combine(Path.GetTempPath(), "no-such-engine"), "abc");
+
+        string detail = await error.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        manager.Stop();
+        Assert.Equal([(string.Format(AppMessages.ErrorEngineLaunch, "YouTube", detail), AppConstants.LogType.Error)], logs);
+    }
+
+    [Fact]
     public async Task StopDuringRunKillsItWithoutExited()
     {
         string recording = Path.GetTempFileName();
