@@ -9,7 +9,7 @@ namespace BelleNo
         /// <summary>
         /// Both placeholders are {0}, so the same argument is shown twice.
         /// </summary>
-        public const string ErrorFineNotFound = "{0}が見つかりません。：{0}";
+        public const string ErrorFileNotFound = "{0}が見つかりません。：{0}";
         public const string ErrorBouyomiStart = "棒読みちゃんの起動に失敗しました。({0})";
         public const string ErrorBouyomiSend = "棒読みちゃん送信エラー: {0}";
         public const string ErrorBouyomiStop = "棒読みちゃんの終了エラー: {0}";

@@ -12,11 +12,11 @@ namespace BelleNo
     /// </summary>
     public class ChatItem
     {
-        private const string DefaultChatItemSreamPlatform = "streamPlatform";
+        private const string DefaultChatItemStreamPlatform = "streamPlatform";
         [JsonPropertyName(DefaultChatItemRowData)]
         public JsonElement RowData { get; set; } = default;
         private const string DefaultChatItemType = "type";
-        private const string DefaultChatItemLogLogMessage = "logMessage";
+        private const string DefaultChatItemLogMessage = "logMessage";
         private const string DefaultChatItemRowData = "rowData";
         private const string DefaultChatItemTime = "time";
         private const string DefaultChatItemViewerCount = "viewer_count";
@@ -91,7 +91,7 @@ namespace BelleNo
         private const string DefaultChatItemRowMessageExUrl = "url";
         private const string DefaultChatItemRowMessageExTxt = "txt";
         private const string DefaultChatItemRowAmountValue = "amountValue";
-        private const string DefaultChatItemRowAmount = "amountString";
+        private const string DefaultChatItemRowAmountString = "amountString";
         private const string DefaultChatItemRowCurrency = "currency";
         private const string DefaultChatItemRowBgColor = "bgColor";
         /// <summary>ユーザーが設定したニックネーム（視聴者リストから注入される）</summary>
@@ -188,13 +188,13 @@ namespace BelleNo
         [JsonIgnore]
         public string RowAmountValue => GetStringFromRowData(DefaultChatItemRowAmountValue);
         [JsonIgnore]
-        public string RowAmountString => GetStringFromRowData(DefaultChatItemRowAmount);
+        public string RowAmountString => GetStringFromRowData(DefaultChatItemRowAmountString);
         [JsonIgnore]
         public string RowCurrency => GetStringFromRowData(DefaultChatItemRowCurrency);
         [JsonIgnore]
         public string RowBgColor => GetStringFromRowData(DefaultChatItemRowBgColor);
         [JsonIgnore]
-        public bool IsSuperChat => !string.IsNullOrEmpty(GetStringFromRowData(DefaultChatItemRowAmount));
+        public bool IsSuperChat => !string.IsNullOrEmpty(GetStringFromRowData(DefaultChatItemRowAmountString));
         /// <summary>
         /// rowDataから指定したパスのJsonElementを安全に抽出する
         /// </summary>
@@ -285,7 +285,7 @@ namespace BelleNo
             [JsonPropertyName(DefaultChatMsgTypeError)] Debug
         }
 
-        [JsonPropertyName(DefaultChatItemSreamPlatform)]
+        [JsonPropertyName(DefaultChatItemStreamPlatform)]
         [JsonConverter(typeof(JsonStringEnumConverter))]
         public StreamPlatform StreamPlatform { get; set; } = StreamPlatform.YouTube;
 
@@ -293,7 +293,7 @@ namespace BelleNo
         [JsonConverter(typeof(JsonStringEnumConverter))]
         public ChatMsgType Type { get; set; } = DefaultChatMsgType;
 
-        [JsonPropertyName(DefaultChatItemLogLogMessage)]
+        [JsonPropertyName(DefaultChatItemLogMessage)]
         public string LogMessage { get; set; } = "";
 
         [JsonPropertyName(DefaultChatItemViewerCount)]
