@@ -150,8 +150,7 @@ namespace BelleNo
                     using (HttpClient client = new HttpClient())
                     {
                         client.Timeout = TimeSpan.FromSeconds(3);
-                        string url = $"http://localhost:50080/GetVoiceList";
-                        string json = await client.GetStringAsync(url, ct);
+                        string json = await client.GetStringAsync("http://localhost:50080/GetVoiceList", ct);
 
                         using (JsonDocument doc = JsonDocument.Parse(json))
                         {
@@ -172,7 +171,7 @@ namespace BelleNo
                         }
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     // 最後のトライまで失敗を継続
                     if (i < maxRetries - 1) await Task.Delay(1000, ct);

@@ -30,7 +30,7 @@ namespace BelleNo
         private bool _isUpdatingUI = false;
         private bool _isInitialized = false;
         private AppSettings _settings;
-        private AppSettings _settings_backup;
+        private AppSettings _settingsBackup;
         private CancellationTokenSource? _bouyomiLoadCts;
 
         private readonly BouyomiChanClient _bouyomiClient;
@@ -60,7 +60,7 @@ namespace BelleNo
             _bouyomiClient = bouyomiClient;
 
             // ディープコピーして現在の設定を保存
-            _settings_backup = settings.Clone();
+            _settingsBackup = settings.Clone();
 
             // コードビハインド内で明示的に DataContext (ViewModel) を割り当てる
             this.DataContext = this._settings;
@@ -423,10 +423,9 @@ namespace BelleNo
         [SupportedOSPlatform("windows")]
         private async Task UpdateBouyomiProcess()
         {
-            Window window = Owner;
             // The engine process is controlled through the owner. Without a MainWindow owner
             // nothing is changed and no notification is sent.
-            if (window is not MainWindow mw) return;
+            if (Owner is not MainWindow mw) return;
 
             // Calls that arrive while the voice list is being refilled are dropped rather than
             // queued.
@@ -575,8 +574,7 @@ namespace BelleNo
 
         private void UpdateVoicevoxProcess()
         {
-            Window window = Owner;
-            if (window is not MainWindow mw) return;
+            if (Owner is not MainWindow mw) return;
 
             // The checkbox state, not the stored setting, decides whether the engine runs.
             bool enable = CheckVoicevoxEnable.IsChecked == true;
@@ -1027,8 +1025,7 @@ namespace BelleNo
 
         public async Task RefreshBouyomiVoiceListAsync(CancellationToken ct = default)
         {
-            Window window = Owner;
-            if (window is not MainWindow mw) return;
+            if (Owner is not MainWindow mw) return;
 
             // 現在選択中の声質を保持
             string currentSelectedVoice = ComboBouyomiVoiceName.Text;
